@@ -60,23 +60,15 @@ namespace KNmCtFTOBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_DevuelveLosDatosDelServidor()
-        {
-            var k = servidor.Nuevo(ServidorFixture.Puerto);
-            object datos;
-            string error;
-            Assert.Equal(0, k.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
-            Assert.Equal(new object[] { "ana" }, datos);
-        }
-
-        [Fact]
-        public void ProgramLogin_Rechazado_DevuelveUnoYElError()
+        public void ProgramLogin_DevuelveLosDatosOElError()
         {
             var k = servidor.Nuevo(ServidorFixture.Puerto);
             object datos;
             string error;
             Assert.Equal(1, k.ProgramLogin(new object[] { "ana", "" }, out datos, out error));
             Assert.NotEmpty(error);
+            Assert.Equal(0, k.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
+            Assert.Equal(new object[] { "ana" }, datos);
         }
 
         [Fact]
