@@ -121,7 +121,7 @@ namespace KactusServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Sesion();
-            var filas = Consultar(CommandText != "" ? CommandText : "select * from " + ProviderName, Params ?? new object[0]);
+            var filas = Consultar(CommandText != "" ? CommandText : "select * from " + ProviderName, Params);
             if (Count > -1) filas = filas.Take(Count).ToList();
             RecsOut = filas.Count;
             return filas.ToArray<object>();
