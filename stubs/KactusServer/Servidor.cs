@@ -27,7 +27,7 @@ namespace KactusServer
         public static ServiceHost Abrir(string host, string port)
         {
             var servicio = new ServiceHost(typeof(Servidor));
-            var endpoint = servicio.AddServiceEndpoint(typeof(IKNmCtFTOWCF), new NetTcpBinding(SecurityMode.None),
+            var endpoint = servicio.AddServiceEndpoint(typeof(IKNmCtFTOWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://" + host + ":" + port + "/" + typeof(IKNmCtFTOWCF).Name);
             TiposConocidos.Aplicar(endpoint);
             servicio.Open();

@@ -12,7 +12,7 @@ namespace KactusDiscovery
 
         public ServiceWrapper(string valueA, string valueB)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
             TiposConocidos.Aplicar(factory.Endpoint);
             Channel = factory.CreateChannel();
