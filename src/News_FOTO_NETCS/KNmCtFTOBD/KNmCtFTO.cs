@@ -10,7 +10,7 @@ namespace KNmCtFTOBD
     [Guid("F2166D3F-95A0-489E-9AF3-BEEC1691D15F")]
     public interface IAppServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         System.DateTime BuscarFechaServidor();
@@ -33,8 +33,8 @@ namespace KNmCtFTOBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         //--------------------------------------------------------------------------------------
         //The APPSERVER METHODS
@@ -499,16 +499,16 @@ namespace KNmCtFTOBD
         private void InicializaServer()
         {
 
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_host, this.g_port);
             if (ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
                 throw new COMException(this.g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            com = new ServiceWrapper<KNmCtFTOBD.ServiceReference.IKNmCtFTOWCF>(valueA, valueB).Channel;
+            this.g_host = host;
+            this.g_port = port;
+            com = new ServiceWrapper<KNmCtFTOBD.ServiceReference.IKNmCtFTOWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
