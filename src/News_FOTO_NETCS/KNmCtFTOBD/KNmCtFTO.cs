@@ -253,9 +253,8 @@ namespace KNmCtFTOBD
             try
             {
                 g_data_in = p_data_in;
-                object[] a = (object[])p_data_in;
                 object[] o;
-                int i =com.ProgramLogin(a, out o, out p_txtError);
+                int i =com.ProgramLogin((object[])p_data_in, out o, out p_txtError);
 
                 p_data_out = o;
                 return i;
@@ -328,9 +327,7 @@ namespace KNmCtFTOBD
 
             try
             {
-                System.DateTime res;
-                res = com.BuscarFechaServidor();
-                return res;
+                return com.BuscarFechaServidor();
             } catch (FaultException e)
             {
                 throw new COMException(e.Message);
@@ -376,9 +373,8 @@ namespace KNmCtFTOBD
         {
             try
             {
-                object[] a = (object[])pArrPrograma;
                 object[] o;
-                com.BuscarPathProgramaArreglo(a, pStParams, pStTipUsua, pStCodUsua, out o);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out o);
 
                 pDataOUT = o;
                 return ;
@@ -404,10 +400,7 @@ namespace KNmCtFTOBD
         {
             try
             {
-                object[] a = (object[])pDataIN;
-                int i = com.GenerarRMT(a);
-
-                return i;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -430,8 +423,7 @@ namespace KNmCtFTOBD
         {
             try
             {
-                object[] a = (object[])pDataIN;
-                com.AsignaEmpresa(a);
+                com.AsignaEmpresa((object[])pDataIN);
 
                 return ;
             } catch (FaultException e)
@@ -456,10 +448,8 @@ namespace KNmCtFTOBD
         {
             try
             {
-                object[] a = (object[])pDataIN;
-
                 object[] o;
-                int i = com.EjecutarSQL(a, out o, out pStError);
+                int i = com.EjecutarSQL((object[])pDataIN, out o, out pStError);
 
                 pDataOUT = o;
                 return i;
@@ -471,10 +461,8 @@ namespace KNmCtFTOBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] b = (object[])pDataIN;
-
                 object[] c;
-                int d = com.EjecutarSQL(b, out c, out pStError);
+                int d = com.EjecutarSQL((object[])pDataIN, out c, out pStError);
 
                 pDataOUT = c;
                 return d;
@@ -482,10 +470,8 @@ namespace KNmCtFTOBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] b = (object[])pDataIN;
-
                 object[] c;
-                int d = com.EjecutarSQL(b, out c, out pStError);
+                int d = com.EjecutarSQL((object[])pDataIN, out c, out pStError);
 
                 pDataOUT = c;
                 return d;
