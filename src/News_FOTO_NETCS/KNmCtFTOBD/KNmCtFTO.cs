@@ -461,20 +461,20 @@ namespace KNmCtFTOBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] c;
-                int d = com.EjecutarSQL((object[])pDataIN, out c, out pStError);
+                object[] o;
+                int i = com.EjecutarSQL((object[])pDataIN, out o, out pStError);
 
-                pDataOUT = c;
-                return d;
+                pDataOUT = o;
+                return i;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] c;
-                int d = com.EjecutarSQL((object[])pDataIN, out c, out pStError);
+                object[] o;
+                int i = com.EjecutarSQL((object[])pDataIN, out o, out pStError);
 
-                pDataOUT = c;
-                return d;
+                pDataOUT = o;
+                return i;
             }
             catch (Exception e)
             {
